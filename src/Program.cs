@@ -30,6 +30,7 @@ namespace EmailSend
 
             MailMessage message = new MailMessage(from, to);
             message.Subject = "Monthly Report.";
+            message.Body = "";
             message.Attachments.Add(new Attachment(@"d:\report.pdf"));
 
             client.Send(message);
