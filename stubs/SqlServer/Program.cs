@@ -48,7 +48,10 @@ namespace SqlServerStandIn
                     else if (type == 0x10)
                         LoginAck(answer);
                     else if (type == 0x01)
-                        RunBatch(answer, db, Encoding.Unicode.GetString(payload, BitConverter.ToInt32(payload, 0), payload.Length - BitConverter.ToInt32(payload, 0)));
+                    {
+                        int headers = BitConverter.ToInt32(payload, 0);
+                        RunBatch(answer, db, Encoding.Unicode.GetString(payload, headers, payload.Length - headers));
+                    }
                     WritePacket(stream, answer.ToArray());
                 }
             }
