@@ -33,7 +33,11 @@ namespace EmailSend
             message.Body = "";
             message.Attachments.Add(new Attachment(@"d:\report.pdf"));
 
-            client.Send(message);
+            using (client)
+            using (message)
+            {
+                client.Send(message);
+            }
         }
     }
 }
