@@ -16,13 +16,13 @@ namespace EmailSend
             EmailBase EB = dc.EmailBases.First();
             var SMTPServer = EB.SMTPServer;
             var UserName = EB.EmailUsername;
-            var PassWrod = EB.EmailPwd;
+            var Password = EB.EmailPwd;
 
             ReportTo RT = dc.ReportTos.First();
             var ReportEmail = RT.EmailAddress;
 
             SmtpClient client = new SmtpClient(SMTPServer);
-            client.Credentials = new NetworkCredential(UserName, PassWrod);
+            client.Credentials = new NetworkCredential(UserName, Password);
 
             MailAddress from = new MailAddress("report.sender@mail.example", "MSBITest", System.Text.Encoding.UTF8);
             // Throws if the stored address is null, empty or malformed.
