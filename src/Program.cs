@@ -24,7 +24,7 @@ namespace EmailSend
             SmtpClient client = new SmtpClient(SMTPServer);
             client.Credentials = new NetworkCredential(UserName, Password);
 
-            MailAddress from = new MailAddress("report.sender@mail.example", "MSBITest", System.Text.Encoding.UTF8);
+            MailAddress from = new MailAddress("report.sender@mail.example", "MSBITest", Encoding.UTF8);
             // Throws if the stored address is null, empty or malformed.
             MailAddress to = new MailAddress(ReportEmail);
 
